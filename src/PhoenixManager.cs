@@ -393,12 +393,16 @@ public class PhoenixManager : MonoBehaviour {
 
 		// valueString must hold at least four hex digits; the first two digits go to address + 1
 		// and the next two to address, so "1A2B" writes 0x2B at address and 0x1A at address + 1. A
-		// shorter string throws ArgumentOutOfRangeException.
+		// shorter string throws ArgumentOutOfRangeException. The two original bytes are kept in
+		// revertList, and RevertROMValue writes them back 30 seconds later.
 		int hexValue1 = int.Parse (valueString.ToString().Substring (0, 2), System.Globalization.NumberStyles.HexNumber);
 		int hexValue2 = int.Parse (valueString.ToString().Substring (2, 2), System.Globalization.NumberStyles.HexNumber);
 
+		revertList.TryAdd (address, emulator.GetRomAt (address));
+		revertList.TryAdd (address + 1, emulator.GetRomAt (address + 1));
 		emulator.WriteRomAt (address, Convert.ToByte (hexValue2)); //hexValue 2 is the value
 		emulator.WriteRomAt(address + 1, Convert.ToByte (hexValue1));  
+		StartCoroutine (RevertROMValue (description, address, Convert.ToByte (hexValue2)));
 
 		Debug.Log ("CHEAT APPLIED: " + description + " | " + addressString + " | " + valueString);
 	}

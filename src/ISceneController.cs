@@ -1,0 +1,7 @@
+/// <summary>
+/// Knows the scene that is open now.
+/// </summary>
+public interface ISceneController
+{
+    GameScene CurrentGameScene { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace proto.msg_system
+{
+    public class MachineStatus
+    {
+        public MachineStatusCode status;
+    }
+}

@@ -1,0 +1,6 @@
+public enum SFX_ID
+{
+    SELECT,
+    CANCEL,
+    CLOSE
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SceneController : MonoBehaviour, ISceneController
+{
+    public GameScene CurrentGameScene { get; set; }
+}
