@@ -16,12 +16,13 @@ public class DialogButtonRecognition : BaseGameDialog
 
     public override void OnLoaded(string data)
     {
-        // Data such as "showbuttondelay=N" turns mapping on; the parsed N is not used, and the
-        // delay is always 0.5 s.
+        // Data such as "showbuttondelay=N" turns mapping on after 0.5 s and shows the done button
+        // after N seconds.
         if (!string.IsNullOrEmpty(data) && data.Contains("showbuttondelay"))
         {
             float delayTime = float.Parse(data.Split('=')[1]);
             Invoke("EnableMapping", 0.5f);
+            Invoke("ShowActiveButton", delayTime);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Zenject;
 
 /// <summary>
@@ -75,6 +76,10 @@ public class SceneOpener : MonoBehaviour
             MyImageLoader logo = scene.AddComponent<MyImageLoader>();
             logo.key = "_MAIN_MENU_LOGO";
             scene.AddComponent<MainMenuLogoLocalizer>().mainMenuLogo = logo;
+            GameObject title = new GameObject("Title");
+            title.transform.parent = scene.transform;
+            title.AddComponent<Text>();
+            title.AddComponent<LocalizedText>().keyValue = "_MAIN_MENU_TITLE";
         }
         else if (name == "Game")
         {

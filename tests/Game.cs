@@ -15,7 +15,7 @@ static class Game
         GameConfigs.IsInGDPRRegion = false;
         GameConfigs.ConsentAccepted = consent;
         new GameObject("SceneOpener").AddComponent<SceneOpener>();
-        Step();
+        Step(2);
     }
 
     public static PhoenixManager Play()
