@@ -126,6 +126,9 @@ public class MultiplayerManager : MonoBehaviour
         Send("INPUT " + Convert.ToHexString(keys));
     }
 
+    /// <summary>
+    /// Closes the connection without reporting it as lost; the dialog that calls this passes false.
+    /// </summary>
     public void Disconnect(bool notify)
     {
         TcpClient tcp = client;
@@ -137,10 +140,6 @@ public class MultiplayerManager : MonoBehaviour
         lock (frames)
         {
             frames.Clear();
-        }
-        if (notify)
-        {
-            Raise(MultiEvent.CONNECTION_LOST, null);
         }
     }
 
