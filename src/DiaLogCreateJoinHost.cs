@@ -164,14 +164,16 @@ public class DiaLogCreateJoinHost : BaseGameDialog
     }
 
     /// <summary>
-    /// Runs every frame: the host polls the native layer until a client connects, and the joiner
-    /// keeps the confirm button's state in step with the input.
+    /// Runs every frame: the local host polls the native layer until a client connects, and the
+    /// joiner keeps the confirm button's state in step with the input.
     /// </summary>
     void Update()
     {
         switch (hostType)
         {
             case DialogHostType.HOST:
+                if (multiplayerType != DialogMultiplayerType.LOCAL)
+                    break;
                 WaitingForClientConnectedJenesis();
                 if (IsClientConnectedJenesis())
                 {
@@ -419,6 +421,7 @@ public class DiaLogCreateJoinHost : BaseGameDialog
                 break;
             case MultiEvent.LOGIN_FAILED:
                 {
+                    OnCloseClicked(string.Empty);
                     ObLoading.SetActive(false);
                     string errmsg_key = "_MESSAGE_MULTI_SERVER_ERROR";
                     if (data != null)
