@@ -122,7 +122,7 @@ public class DiaLogCreateJoinHost : BaseGameDialog
                 generatedRoomCode.text = EncodeBase36(uint.Parse(start_data));
                 ObCreateHost.SetActive(true);
                 ObJoinHost.SetActive(false);
-                confirmAction += OnCloseClicked; ;
+                confirmAction += OnCloseClicked;
                 closeAction = DestroyedClientServer;
 
                 ObbtnClose.SetActive(false);
@@ -141,7 +141,7 @@ public class DiaLogCreateJoinHost : BaseGameDialog
                 generatedRoomCode.text = start_data;
                 ObCreateHost.SetActive(true);
                 ObJoinHost.SetActive(false);
-                confirmAction += OnInviteClick; ;
+                confirmAction += OnInviteClick;
                 closeAction = DestroyedClientServer;
 
                 // Listeners are registered here for the host, and for joiners only after a lobby
@@ -300,10 +300,8 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 
     private IEnumerator FindServer()
     {
-        uint host = 0;
-
         // A decoded value of 0 skips the client creation and is reported as an init failure.
-        host = DecodeBase36(inputRoomCode.text);
+        uint host = DecodeBase36(inputRoomCode.text);
 
         bool success = false;
         if (host != 0)

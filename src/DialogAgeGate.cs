@@ -97,7 +97,7 @@ public class DialogAgeGate : BaseGameDialog
 
             if (GameConfigs.IsInGDPRRegion)
             {
-                var dialogLegalPrompt = (DialogGDPRLegalPrompt)(object)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogLegalPrompt);
+                var dialogLegalPrompt = (DialogGDPRLegalPrompt)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogLegalPrompt);
                 dialogLegalPrompt.CanBeClosedByPhysicalBackBtn = false;
                 dialogLegalPrompt.CanBeClosedIndirectly = false;
             }

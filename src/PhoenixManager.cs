@@ -255,11 +255,9 @@ public class PhoenixManager : MonoBehaviour {
 	}
 
 	public void LoadGame(string filePath) {
-		int slotDefaultValue = 0;
+		int slotDefaultValue = 1421567762;
 
-		slotDefaultValue = 1421567762;
-
-		Debug.LogError(("load game" + filePath));
+		Debug.LogError("load game" + filePath);
 		emulator.LoadGame (filePath, slotDefaultValue);
 	}
 
@@ -395,8 +393,8 @@ public class PhoenixManager : MonoBehaviour {
 		// and the next two to address, so "1A2B" writes 0x2B at address and 0x1A at address + 1. A
 		// shorter string throws ArgumentOutOfRangeException. The two original bytes are kept in
 		// revertList, and RevertROMValue writes them back 30 seconds later.
-		int hexValue1 = int.Parse (valueString.ToString().Substring (0, 2), System.Globalization.NumberStyles.HexNumber);
-		int hexValue2 = int.Parse (valueString.ToString().Substring (2, 2), System.Globalization.NumberStyles.HexNumber);
+		int hexValue1 = int.Parse (valueString.Substring (0, 2), System.Globalization.NumberStyles.HexNumber);
+		int hexValue2 = int.Parse (valueString.Substring (2, 2), System.Globalization.NumberStyles.HexNumber);
 
 		revertList.TryAdd (address, emulator.GetRomAt (address));
 		revertList.TryAdd (address + 1, emulator.GetRomAt (address + 1));

@@ -132,10 +132,10 @@ public class SORBehaviour : InGameAdsBehaviour
     /// </summary>
     public void ShowRewardVideotoGetMoreLife(uint addressState, int stagenum, uint addressLife, int numlife, int caplife)
     {
-        int curLife = (int)_PhoenixManager.GetValueAtAddress(addressLife, true, false);
+        int curLife = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
         if (curLife < caplife)
         {
-            _addressLife = (uint)addressLife;
+            _addressLife = addressLife;
             _currentLife = curLife;
             _numLife = numlife;
             AskForAdWatchConfirmation("Life");
@@ -148,10 +148,10 @@ public class SORBehaviour : InGameAdsBehaviour
 
     public void ShowRewardVideotoGetMoreContinue(uint addressLife, int numlife, int caplife)
     {
-        int curLife = (int)_PhoenixManager.GetValueAtAddress(addressLife, true, false);
+        int curLife = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
         if (curLife < caplife)
         {
-            _addressC = (uint)addressLife;
+            _addressC = addressLife;
             _currentC = curLife;
             _numC = numlife;
             AskForAdWatchConfirmation("Continues");
@@ -170,10 +170,10 @@ public class SORBehaviour : InGameAdsBehaviour
             return;
         }
         // Special attacks are read as a single byte, while continues and lives use the short read.
-        int curSA = (int)_PhoenixManager.GetByteAtAddress(addressSA);
+        int curSA = _PhoenixManager.GetByteAtAddress(addressSA);
         if (curSA < capsa)
         {
-            _addressSA = (uint)addressSA;
+            _addressSA = addressSA;
             _currentSA = curSA;
             _numSA = numsa;
             AskForAdWatchConfirmation("Special Attack");

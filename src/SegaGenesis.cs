@@ -185,9 +185,8 @@ public class SegaGenesis : Emulator, ISixButtonControll, IReWindFeature, ILocalM
     public override void Init()
     {
         InitJenesis();
-        // 230400 = 320 × 240 × 3, the exact raw size of the RGB24 texture that LoadRawTextureData
-        // fills.
-        _BUFFER = new byte[230400];
+        // The exact raw size of the RGB24 texture that LoadRawTextureData fills.
+        _BUFFER = new byte[EMULATOR_WIDTH * EMULATOR_HEIGHT * TEXTURE_PIXEL_SIZE];
         curTexture = new Texture2D(EMULATOR_WIDTH, EMULATOR_HEIGHT, TextureFormat.RGB24, false);
     }
 
