@@ -359,12 +359,12 @@ public class DiaLogCreateJoinHost : BaseGameDialog
     /// </summary>
     private void OnInviteClick(string data)
     {
-        string invateLink = Sdk.GenerateLinkInviteToJoinRoom(generatedRoomCode.text);
+        string inviteLink = Sdk.GenerateLinkInviteToJoinRoom(generatedRoomCode.text);
         AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
         AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
         intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
         intentObject.Call<AndroidJavaObject>("setType", "text/plain");
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), invateLink);
+        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), inviteLink);
 
         AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
@@ -431,8 +431,8 @@ public class DiaLogCreateJoinHost : BaseGameDialog
             // status is ST_READY.
             case MultiEvent.STATUS_CHANGED:
                 {
-                    MachineStatus data1 = (MachineStatus)data;
-                    if (data1.status == MachineStatusCode.ST_READY)
+                    MachineStatus machineStatus = (MachineStatus)data;
+                    if (machineStatus.status == MachineStatusCode.ST_READY)
                     {
                         gameManager.ModePlay = GameManager.PlayingMode.Multiplayer_Online;
                         MultiplayerManager.Instance.removeListener(OnMultiEvent);

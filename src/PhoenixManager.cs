@@ -307,10 +307,10 @@ public class PhoenixManager : MonoBehaviour {
 	/// Reads the hex digits of the value as a decimal number, so a BCD-stored score of 0x1234
 	/// (4660) comes back as 1234. If the hex form has a letter, TryParse fails and the result is 0.
 	/// </summary>
-	private int convertHexValue(int demical){
-		string hexString = demical.ToString("X");
-		int.TryParse (hexString, out demical);
-		return demical;
+	private int convertHexValue(int value){
+		string hexString = value.ToString("X");
+		int.TryParse (hexString, out value);
+		return value;
 	}
 
 	public void AudioSessionInterruptionBegan (string empty) {

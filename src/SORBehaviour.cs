@@ -146,14 +146,14 @@ public class SORBehaviour : InGameAdsBehaviour
         }
     }
 
-    public void ShowRewardVideotoGetMoreContinue(uint addressLife, int numlife, int caplife)
+    public void ShowRewardVideotoGetMoreContinue(uint addressC, int numc, int capc)
     {
-        int curLife = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
-        if (curLife < caplife)
+        int curC = _PhoenixManager.GetValueAtAddress(addressC, true, false);
+        if (curC < capc)
         {
-            _addressC = addressLife;
-            _currentC = curLife;
-            _numC = numlife;
+            _addressC = addressC;
+            _currentC = curC;
+            _numC = numc;
             AskForAdWatchConfirmation("Continues");
         }
         else
